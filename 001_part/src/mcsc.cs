@@ -57,13 +57,17 @@ public class mcsc
 
 		for( var i = 0; i < args.Length; i++ )
 		{
-			// Arguments ending in ".mcs" are collected in cs_filenames for translation. Arguments
-			// starting with "/" or "-" are wrapped in quotes and passed to csc. Everything else is
-			// appended unquoted to mcs_filenames, so a name containing spaces reaches csc as
-			// several arguments.
+			// Arguments ending in ".mcs" are collected in cs_filenames for translation. "-o NAME"
+			// names the program that csc writes. Other arguments starting with "/" or "-" are
+			// wrapped in quotes and passed to csc. Everything else is appended, quoted too, to
+			// mcs_filenames, so a name containing spaces reaches csc as one argument.
 			if( args[i].EndsWith(".mcs") )
 			{
 				cs_filenames.Add( args[i] );
+			}
+			else if( args[i] == "-o" && i + 1 < args.Length )
+			{
+				build_opt += "\"/out:" + args[++i] + "\" ";
 			}
 			else if( args[i].StartsWith("/") || args[i].StartsWith("-") )
 			{
@@ -71,7 +75,7 @@ public class mcsc
 			}
 			else
 			{
-				mcs_filenames = mcs_filenames + args[i] + " ";
+				mcs_filenames = mcs_filenames + "\"" + args[i] + "\" ";
 			}
 		}
 		
@@ -103,10 +107,10 @@ public class mcsc
 		foreach( var file_name in cs_filenames )
 		{
 			var temp_file_name = (string) file_name;
-			// Replace changes every ".mcs" in the name, so "a.mcs" maps to "a.cs". Deleting it
-			// first means that if translation fails, no stale output is left behind for csc to
-			// compile.
-			var compiled_file_name = temp_file_name.Replace(".mcs", ".cs");
+			// The same name that the translation below writes: the last four characters (".mcs")
+			// give way to ".cs". Deleting it first means that if translation fails, no stale output
+			// is left behind for csc to compile.
+			var compiled_file_name = temp_file_name.Substring( 0, temp_file_name.Length - 4 ) + ".cs";
 			if( File.Exists( compiled_file_name) )
 			{
 				File.Delete(compiled_file_name);
