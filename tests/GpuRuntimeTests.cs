@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xunit;
 
 public class GpuRuntimeTests
@@ -29,28 +28,13 @@ public class GpuRuntimeTests
     }
 
     [Fact]
-    public void OtherArraysPrintAnErrorAndTheRestStillReachTheKernel()
+    public void OtherArraysAreRefusedBeforeTheKernelRuns()
     {
-        object got_long = "unset";
-        int[] got_ints = null;
-        var got_n = 0;
-        var output = new StringWriter();
-        var stdout = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            GpuRuntime.PrepareAndCallGpuMethod(new GpuConfig(),
-                new Action<long[], int[], int>((l, a, n) => { got_long = l; got_ints = a; got_n = n; }),
-                new long[] { 1, 2 }, new[] { 4, 5 }, 7);
-        }
-        finally
-        {
-            Console.SetOut(stdout);
-        }
+        var ran = false;
 
-        Assert.Contains("Error: gpu methods support int, float and doubele arrays only.", output.ToString());
-        Assert.Null(got_long);
-        Assert.Equal(new[] { 4, 5 }, got_ints);
-        Assert.Equal(7, got_n);
+        Assert.Throws<ArgumentException>(() => GpuRuntime.PrepareAndCallGpuMethod(new GpuConfig(),
+            new Action<long[], int[]>((l, a) => ran = true), new long[] { 1, 2 }, new[] { 4, 5 }));
+
+        Assert.False(ran);
     }
 }

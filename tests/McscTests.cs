@@ -36,7 +36,9 @@ public class McscTests : IDisposable
         if (mcsharppath == "") info.EnvironmentVariables.Remove("MCSHARPPATH");
         using (var process = Process.Start(info))
         {
-            output = process.StandardOutput.ReadToEnd();
+            var read = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(60000)) process.Kill();
+            output = read.Result;
             process.WaitForExit();
             return process.ExitCode;
         }
@@ -75,6 +77,19 @@ public class McscTests : IDisposable
     }
 
     [Fact]
+    public void PrintsMuchTranslatorErrorOutputWithoutHanging()
+    {
+        Write("bin/noisy.cs", "public class noisy { public static void Main() { System.Console.Error.Write(new string('e', 200000)); } }");
+        Write("a.mcs", "");
+        string output;
+        Run("\"" + Path.Combine(csc_dir, "csc.exe") + "\" /out:bin/mcsharp-compiler.exe bin/noisy.cs", out output);
+
+        Mcsc("a.mcs", out output, mcsharppath: dir);
+
+        Assert.Contains(new string('e', 200000), output);
+    }
+
+    [Fact]
     public void PrintsUsageAndVersion()
     {
         string output;
@@ -105,5 +120,8 @@ public class McscTests : IDisposable
 
         Mcsc("a.mcs", out output, path: dir);
         Assert.Contains("csc.exe not found", output);
+
+        Write("bad.mcs", "class {");
+        Assert.NotEqual(0, Mcsc("bad.mcs", out output));
     }
 }

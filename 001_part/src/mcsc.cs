@@ -153,12 +153,13 @@ public class mcsc
 			mproc.RedirectStandardOutput = true;
 			mproc.RedirectStandardError = true;
 			var mprocess = Process.Start(mproc);
-			// Standard output is read to the end before waiting, so the translator never stalls on
-			// a full pipe. Standard error is read only after it exits.
+			// Standard error is read in the background while standard output is read to the end,
+			// so the translator never stalls on a full pipe.
+			var sErr = mprocess.StandardError.ReadToEndAsync();
 			var sOut = mprocess.StandardOutput.ReadToEnd();
 			mprocess.WaitForExit();
 			Console.WriteLine( sOut );
-			sOut = mprocess.StandardError.ReadToEnd();
+			sOut = sErr.Result;
 			Console.WriteLine( sOut );
 		}
 
@@ -207,12 +208,14 @@ public class mcsc
 				   Console.WriteLine("ERROR: Something is wrong during the start of the C#-compiler csc.exe");
                    Console.WriteLine("Error description: " + e.Message);
 				}
-			return;
+			Environment.Exit(1);
 		}
+        var sError = process.StandardError.ReadToEndAsync();
         var sOutput = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
         Console.WriteLine(sOutput);
-		sOutput = process.StandardError.ReadToEnd();
+		sOutput = sError.Result;
         Console.WriteLine(sOutput);
+		Environment.ExitCode = process.ExitCode;
     }
 }

@@ -13,8 +13,9 @@ public class GpuRuntime
 
     /// <summary>
     /// Copies int, float and double arrays in args to the device, runs the kernel, waits, then
-    /// copies those arrays back into the same host arrays. Other arguments are passed by value. A
-    /// null entry in args throws on GetType.
+    /// copies those arrays back into the same host arrays. Other arguments are passed by value. An
+    /// array of another element type throws ArgumentException before the kernel runs. A null entry
+    /// in args throws on GetType.
     /// </summary>
     public static void PrepareAndCallGpuMethod(GpuConfig gpuconfig, Delegate gpu_method_delegate, params object[] args)
     {
@@ -62,7 +63,7 @@ public class GpuRuntime
                     gpu_method.Context.CopyHostToDevice((double[])arg, 0, a, 0, ((double[])arg).Length);
                     gpu_args[index] = (GlobalMemory<double>)a;
                 }
-                else { Console.WriteLine("Error: gpu methods support int, float and doubele arrays only."); }
+                else { throw new ArgumentException("Error: gpu methods support int, float and doubele arrays only."); }
 
 
 
