@@ -51,19 +51,19 @@ public class mcsc
 		}
 			
         var build_opt = "";
-        var mcs_filenames = "";
-        var cs_filenames = new ArrayList();
-		var csharp_filenames = new ArrayList();
+        var cs_filenames = "";
+        var mcs_filenames = new ArrayList();
+		var compiled_filenames = new ArrayList();
 
 		for( var i = 0; i < args.Length; i++ )
 		{
-			// Arguments ending in ".mcs" are collected in cs_filenames for translation. "-o NAME"
+			// Arguments ending in ".mcs" are collected in mcs_filenames for translation. "-o NAME"
 			// names the program that csc writes. Other arguments starting with "/" or "-" are
 			// wrapped in quotes and passed to csc. Everything else is appended, quoted too, to
-			// mcs_filenames, so a name containing spaces reaches csc as one argument.
+			// cs_filenames, so a name containing spaces reaches csc as one argument.
 			if( args[i].EndsWith(".mcs") )
 			{
-				cs_filenames.Add( args[i] );
+				mcs_filenames.Add( args[i] );
 			}
 			else if( args[i] == "-o" && i + 1 < args.Length )
 			{
@@ -75,7 +75,7 @@ public class mcsc
 			}
 			else
 			{
-				mcs_filenames = mcs_filenames + "\"" + args[i] + "\" ";
+				cs_filenames = cs_filenames + "\"" + args[i] + "\" ";
 			}
 		}
 		
@@ -104,7 +104,7 @@ public class mcsc
 		
 		
 		// remove old *.cs files if needed
-		foreach( var file_name in cs_filenames )
+		foreach( var file_name in mcs_filenames )
 		{
 			var temp_file_name = (string) file_name;
 			// The same name that the translation below writes: the last four characters (".mcs")
@@ -118,7 +118,7 @@ public class mcsc
 		}
 
 
-		foreach( var file_name in cs_filenames )
+		foreach( var file_name in mcs_filenames )
 		{
 			var temp_file_name = (String) file_name;
 			var command_line = "";
@@ -132,7 +132,7 @@ public class mcsc
 			// "C:\src\a.cs". csc receives this path later.
 			var compiled_file_name = full_file_name.Substring( 0, full_file_name.Length - 4 ) + ".cs";
 			command_line = command_line + "\"" + compiled_file_name + "\"";
-			csharp_filenames.Add( compiled_file_name );
+			compiled_filenames.Add( compiled_file_name );
 			if( !File.Exists( full_file_name ) ) 
 			{
 				Console.ForegroundColor = ConsoleColor.Red;
@@ -169,12 +169,12 @@ public class mcsc
 		command_str.Append( "\"/r:" + Path.Combine( mcsharp, "bin\\mcsharp.dll" ) + "\" " );
 		command_str.Append(build_opt);
 		command_str.Append(" ");
-		command_str.Append( mcs_filenames );
+		command_str.Append( cs_filenames );
         command_str.Append(" ");
-        foreach (var mcs in csharp_filenames)
+        foreach (var compiled_file_name in compiled_filenames)
         {
 			command_str.Append( "\"" );
-            command_str.Append( mcs );
+            command_str.Append( compiled_file_name );
 			command_str.Append( "\" " );
         }
 
