@@ -46,7 +46,7 @@ public class GpuRuntime
                     GlobalMemory<int> a;
                     a = gpu_method.Context.AllocateLinear<int>(((Array)arg).Length);
                     gpu_method.Context.CopyHostToDevice((int[])arg, 0, a, 0, ((int[])arg).Length);
-                    gpu_args[index] = (GlobalMemory<int>)a;
+                    gpu_args[index] = a;
 
                 }
                 else if (elementType.Equals(typeof(float)))
@@ -54,14 +54,14 @@ public class GpuRuntime
                     GlobalMemory<float> a;
                     a = gpu_method.Context.AllocateLinear<float>(((Array)arg).Length);
                     gpu_method.Context.CopyHostToDevice((float[])arg, 0, a, 0, ((float[])arg).Length);
-                    gpu_args[index] = (GlobalMemory<float>)a;
+                    gpu_args[index] = a;
                 }
                 else if (elementType.Equals(typeof(double)))
                 {
                     GlobalMemory<double> a;
                     a = gpu_method.Context.AllocateLinear<double>(((Array)arg).Length);
                     gpu_method.Context.CopyHostToDevice((double[])arg, 0, a, 0, ((double[])arg).Length);
-                    gpu_args[index] = (GlobalMemory<double>)a;
+                    gpu_args[index] = a;
                 }
                 else { throw new ArgumentException("Error: gpu methods support int, float and doubele arrays only."); }
 
