@@ -104,13 +104,12 @@ public class mcsc
 		
 		
 		// remove old *.cs files if needed
-		foreach( var file_name in mcs_filenames )
+		foreach( string file_name in mcs_filenames )
 		{
-			var temp_file_name = (string) file_name;
 			// The same name that the translation below writes: the last four characters (".mcs")
 			// give way to ".cs". Deleting it first means that if translation fails, no stale output
 			// is left behind for csc to compile.
-			var compiled_file_name = temp_file_name.Substring( 0, temp_file_name.Length - 4 ) + ".cs";
+			var compiled_file_name = file_name.Substring( 0, file_name.Length - 4 ) + ".cs";
 			if( File.Exists( compiled_file_name) )
 			{
 				File.Delete(compiled_file_name);
@@ -118,12 +117,11 @@ public class mcsc
 		}
 
 
-		foreach( var file_name in mcs_filenames )
+		foreach( string file_name in mcs_filenames )
 		{
-			var temp_file_name = (String) file_name;
 			var command_line = "";
 			
-			var full_file_name = temp_file_name;
+			var full_file_name = file_name;
 			// If the name does not resolve as given, the current directory, with its trailing
 			// separator, is prefixed before checking again.
 			if( !File.Exists( full_file_name ) ) full_file_name = current_directory + full_file_name;
